@@ -179,6 +179,7 @@ namespace FreshPrinter
                 List<job> pendingJobs = FreshPrinterClient.GetPrintJobs(GetHashKey()).ToList();
                 while (pendingJobs != null && pendingJobs.Count > 0)
                 {
+                    jobs.AddRange(pendingJobs);
                     bool printResult = PrintJobs(log, pendingJobs);
                     if (!printResult)
                         break;
