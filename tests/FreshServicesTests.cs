@@ -73,7 +73,7 @@ namespace FreshPrinter.Tests
         [Fact]
         public void LicenceIsRefusedByServer()
         {
-            Settings.Default.HashKey = "hash-licence";
+            Settings.Default["HashKey"] = "hash-licence";
 
             Assert.False(FreshServices.CheckLic(FreshServices.log));
             Assert.Equal(FreshServices.FreshPrinterStateEnum.Offline, FreshServices.FreshPrinterState);
@@ -83,11 +83,11 @@ namespace FreshPrinter.Tests
         [Fact]
         public void PrinterListReachesServerOnlyWithHash()
         {
-            Settings.Default.HashKey = "";
+            Settings.Default["HashKey"] = "";
             Assert.False(FreshServices.SendPrinters(FreshServices.log));
             Assert.DoesNotContain(Queue, ServerJobs(""));
 
-            Settings.Default.HashKey = "hash-printers";
+            Settings.Default["HashKey"] = "hash-printers";
             Assert.True(FreshServices.SendPrinters(FreshServices.log));
             Assert.Contains(Queue, ServerJobs("hash-printers").Split('\n')[0]);
         }
@@ -95,7 +95,7 @@ namespace FreshPrinter.Tests
         [Fact]
         public void JobsArePrintedOrReportedNotInstalled()
         {
-            Settings.Default.HashKey = "hash-print";
+            Settings.Default["HashKey"] = "hash-print";
             QueueJob("hash-print", Queue);
             QueueJob("hash-print", "NoSuchPrinter");
             var start = DateTime.Now.AddSeconds(-1);
@@ -112,7 +112,7 @@ namespace FreshPrinter.Tests
         public void PushedJobIsPrinted()
         {
             // The push client stays connected: StopSocketClient leaves the watchdog reconnecting.
-            Settings.Default.HashKey = "hash-push";
+            Settings.Default["HashKey"] = "hash-push";
             FreshServices.StartSocketClient();
             WaitFor(() => ServerJobs("hash-push").Contains("sockets: 1"));
             var start = DateTime.Now.AddSeconds(-1);

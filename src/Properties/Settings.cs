@@ -9,28 +9,25 @@ namespace FreshPrinter.Properties
             get { return defaultInstance; }
         }
 
-        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string HashKey
         {
             get { return ((string)(this["HashKey"])); }
-            set { this["HashKey"] = value; }
         }
 
-        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:5080/FreshPrinterService")]
         public string ServerURL
         {
             get { return ((string)(this["ServerURL"])); }
-            set { this["ServerURL"] = value; }
         }
 
-        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("ws://localhost:5080")]
         public string PushSocketUrl
         {
             get { return ((string)(this["PushSocketUrl"])); }
-            set { this["PushSocketUrl"] = value; }
         }
     }
 }
