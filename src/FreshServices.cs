@@ -201,6 +201,7 @@ namespace FreshPrinter
         }
         private static bool PrintJobs(Logging log, List<job> jobs)
         {
+            bool result = true;
             if (jobs != null)
             {
                 foreach (job job in jobs)
@@ -227,15 +228,15 @@ namespace FreshPrinter
                         pdf.PrintSettings.PrinterName = job.printerID;
                         pdf.Print();
 
-                        SetPrintState(log, Convert.ToInt64(job.jobID), FreshPrinterJobStateEnum.Printed, DateTime.Now.ToString() + ": gedruckt auf '" + job.printerID + "'!");
+                        result &= SetPrintState(log, Convert.ToInt64(job.jobID), FreshPrinterJobStateEnum.Printed, DateTime.Now.ToString() + ": gedruckt auf '" + job.printerID + "'!");
                     }
                     else
                     {
-                        SetPrintState(log, Convert.ToInt64(job.jobID), FreshPrinterJobStateEnum.Error, DateTime.Now.ToString() + "Drucker '" + job.printerID + "' nicht installiert!");
+                        result &= SetPrintState(log, Convert.ToInt64(job.jobID), FreshPrinterJobStateEnum.Error, DateTime.Now.ToString() + "Drucker '" + job.printerID + "' nicht installiert!");
                     }
                 }
             }
-            return true;
+            return result;
         }
         private static bool SetPrintState(Logging log, long Id, FreshPrinterJobStateEnum state, string comment)
         {

@@ -77,12 +77,14 @@ namespace FreshPrinter
                 _ws.OnClose += OnClose;
             }
             _ws.ConnectAsync();
+            _watchDogtimer.Enabled = true;
         }
 
         public void StopClient()
         {
             if (_ws != null)
             {
+                _watchDogtimer.Enabled = false;
                 _ws.CloseAsync();
             }
         }

@@ -111,8 +111,13 @@ namespace FreshPrinter.Tests
         [Fact]
         public void PushedJobIsPrinted()
         {
-            // The push client stays connected: StopSocketClient leaves the watchdog reconnecting.
             Settings.Default["HashKey"] = "hash-push";
+            FreshServices.StartSocketClient();
+            WaitFor(() => ServerJobs("hash-push").Contains("sockets: 1"));
+            FreshServices.StopSocketClient();
+            WaitFor(() => ServerJobs("hash-push").Contains("sockets: 0"));
+            Thread.Sleep(5000); // past the watchdog's 4 s
+            Assert.Contains("sockets: 0", ServerJobs("hash-push"));
             FreshServices.StartSocketClient();
             WaitFor(() => ServerJobs("hash-push").Contains("sockets: 1"));
             var start = DateTime.Now.AddSeconds(-1);
