@@ -87,7 +87,7 @@ namespace FreshPrinter
                     FreshPrinterClient.Url = ServerUrl;
                     FreshPrinterClient.AllowAutoRedirect = true;
                     FreshPrinterClient.Timeout = 5000;
-                    FreshPrinterClient.UserAgent = "FreshPrinter Client 1.0.8";
+                    FreshPrinterClient.UserAgent = "FreshPrinter Client " + Consts.VERSION;
                     FreshPrinterClient.SoapVersion = System.Web.Services.Protocols.SoapProtocolVersion.Soap12;
                 }
             }
