@@ -45,7 +45,7 @@ namespace FreshPrinter
             if (FreshPrinterState != state)
             {
                 FreshPrinterState = state;
-                int balloonSHowTime = 5000;
+                int balloonShowTime = 5000;
                 NotifyIcon.BalloonTipTitle = "FreshPrinter";
                 if (state == FreshPrinterStateEnum.Offline)
                 {
@@ -56,15 +56,15 @@ namespace FreshPrinter
                 {
                     NotifyIcon.BalloonTipIcon = ToolTipIcon.Info;
                     NotifyIcon.BalloonTipText = "Status: Online";
-                    balloonSHowTime = 500;
+                    balloonShowTime = 500;
                 }
                 if (state == FreshPrinterStateEnum.Error)
                 {
                     NotifyIcon.BalloonTipIcon = ToolTipIcon.Error;
                     NotifyIcon.BalloonTipText = "Status: Error";
-                    balloonSHowTime = 10000;
+                    balloonShowTime = 10000;
                 }
-                NotifyIcon.ShowBalloonTip(balloonSHowTime);
+                NotifyIcon.ShowBalloonTip(balloonShowTime);
             }
         }
         public static void InitClient(Logging log, string ServerUrl = null, bool forceInit = false)

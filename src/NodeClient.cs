@@ -20,10 +20,10 @@ namespace FreshPrinter
             _log = log;
             this.HashKey = HashKey;
 
-            _watchDogtimer = new Timer();
-            _watchDogtimer.Interval = 4000;
-            _watchDogtimer.Elapsed += new ElapsedEventHandler(WatchDogTimerTick);
-            _watchDogtimer.Enabled = true;
+            _watchDogTimer = new Timer();
+            _watchDogTimer.Interval = 4000;
+            _watchDogTimer.Elapsed += new ElapsedEventHandler(WatchDogTimerTick);
+            _watchDogTimer.Enabled = true;
 
             _pingTimer = new Timer();
             _pingTimer.Interval = 25000;
@@ -39,7 +39,7 @@ namespace FreshPrinter
             }
         }
 
-        Timer _watchDogtimer;
+        Timer _watchDogTimer;
         Timer _pingTimer;
 
         private void PingTimerTick(Object sender, ElapsedEventArgs e)
@@ -77,14 +77,14 @@ namespace FreshPrinter
                 _ws.OnClose += OnClose;
             }
             _ws.ConnectAsync();
-            _watchDogtimer.Enabled = true;
+            _watchDogTimer.Enabled = true;
         }
 
         public void StopClient()
         {
             if (_ws != null)
             {
-                _watchDogtimer.Enabled = false;
+                _watchDogTimer.Enabled = false;
                 _ws.CloseAsync();
             }
         }
