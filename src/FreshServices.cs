@@ -248,8 +248,7 @@ namespace FreshPrinter
             p.status = ((int)state).ToString();
             p.id = Id;
             p.comment = comment;
-            bool result = FreshPrinterClient.SetPrintStatus(p);
-            return result;
+            return FreshPrinterClient.SetPrintStatus(p);
         }
         #endregion
 

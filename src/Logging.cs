@@ -7,7 +7,7 @@ namespace FreshPrinter
     {
         const int MAXITEMCOUNT = 100;
 
-        public Logging(System.Windows.Forms.ListView lv)
+        public Logging(ListView lv)
         {
             _lv = lv;
         }
